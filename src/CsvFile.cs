@@ -38,6 +38,7 @@ namespace QuaraNo.IO.Csv
         public CsvFile()
         : base(Text.Csv)
         {
+            MimetypeDetectionHelper = new MimetypeDetectionHelper();
         }
 
         /// <summary>When new fields are discovered in a file, they are prefixed with this string.</summary>
@@ -60,6 +61,7 @@ namespace QuaraNo.IO.Csv
             set
             {
                 base.Filename = value;
+                _fileRowCount = -1;
             }
         }
 
@@ -97,9 +99,9 @@ namespace QuaraNo.IO.Csv
         {
             get
             {
-                // Counted once and cached. Double-checked locking keeps concurrent callers from
-                // counting twice. Lines are read with the reader's default encoding, and header
-                // rows and limits are included in the count.
+                // Counted once and cached until Filename is set. Double-checked locking keeps
+                // concurrent callers from counting twice. Lines are read with the reader's default
+                // encoding, and header rows and limits are included in the count.
                 if (_fileRowCount == -1)
                 {
                     lock (this)
@@ -209,8 +211,7 @@ namespace QuaraNo.IO.Csv
                     _seperator = GuessFieldSeperator(_file, _encoding, _startRow);
                     file.Seperator = _seperator;
                 }
-                fileStream = new FileStream(_file.FullName, FileMode.Open, FileAccess.Read);
-                _reader = new StreamReader(fileStream, _encoding);
+                Reset();
             }
 
             ~CsvCollectionEnumerator()
@@ -303,9 +304,9 @@ namespace QuaraNo.IO.Csv
                     // construction, since the constructor always fills it in by guessing.
                     throw new NoSeperatorSetException();
                 }
-                if(_record==null){
-                    // Skip the lines before the data once, on the first call, while no record
-                    // layout exists yet. HeaderRow is one-based here, so HeaderRow 1 means the
+                if(_fileRow==-1){
+                    // Skip the lines before the data once per pass, on the first call, while no
+                    // line has been read yet. HeaderRow is one-based here, so HeaderRow 1 means the
                     // first line holds the names.
                     if(_HeaderRow>0||_startRow>0){
                         // Skip up to whichever is further, the header row or StartRow. With
@@ -344,8 +345,11 @@ namespace QuaraNo.IO.Csv
             public void Reset()
             {
                 _position = -1;
-                // Reset closes the reader, so MoveNext cannot continue after it on this instance.
+                _fileRow = -1;
+                // Reset reopens the file, so the next MoveNext reads from the top again.
                 Close();
+                fileStream = new FileStream(_file.FullName, FileMode.Open, FileAccess.Read);
+                _reader = new StreamReader(fileStream, _encoding);
             }
 
             public object Current

@@ -90,8 +90,30 @@ namespace QuaraNo.IO.Csv.Tests
             var latin1 = Open("café;crème\n", Encoding.Latin1);
             Assert.Equal(new object[] { "café", "crème" }, Read(latin1)[0]);
             Assert.Equal(Encoding.Latin1, latin1.Encoding);
+            var plain = new CsvFile();
+            plain.Filename = latin1.Filename;
+            Assert.Equal(new object[] { "café", "crème" }, Read(plain)[0]);
             var utf8 = Open("café;crème\n");
             Assert.Equal(new object[] { "café", "crème" }, Read(utf8)[0]);
+        }
+
+        [Fact]
+        public void Enumerator_MoveNextAloneAndResetSkipTheHeaderOncePerPass()
+        {
+            var file = Open("junk line\nid,v\n1,a\n2,b\n3,c\n4,d\n");
+            file.HeaderRow = 2;
+            var enumerator = file.GetEnumerator();
+            var count = 0;
+            while (enumerator.MoveNext())
+            {
+                count++;
+            }
+            Assert.Equal(4, count);
+            enumerator.Reset();
+            Assert.True(enumerator.MoveNext());
+            var record = (SimpleRecordCache)enumerator.Current;
+            Assert.Equal("1", record["id"]);
+            Assert.Equal(0, record.RecordNr);
         }
 
         [Fact]
@@ -124,6 +146,8 @@ namespace QuaraNo.IO.Csv.Tests
             var file = Open("h1;h2\n1;2\n3;4\n");
             file.HeaderRow = 1;
             Assert.Equal(3, file.Count);
+            file.Filename = Open("1\n2\n3\n4\n5\n6\n").Filename;
+            Assert.Equal(6, file.Count);
             var missing = new CsvFile(new MimetypeDetectionHelper());
             missing.Filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
             Assert.Throws<FileNotFoundException>(() => missing.Count);
