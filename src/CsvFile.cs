@@ -25,7 +25,7 @@ namespace QuaraNo.IO.Csv
         /// <summary>
         /// Create a new CSV file instance, but don't assign an actual file yet.
         /// </summary>
-        /// <param name="mimetypeDetectionHelper">The testing object used for content type, and csv csvFile detection..</param>
+        /// <param name="mimetypeDetectionHelper">The testing object used for content type, and csv file detection.</param>
         public CsvFile(MimetypeDetectionHelper mimetypeDetectionHelper)
         : base(Text.Csv)
         {
@@ -73,7 +73,7 @@ namespace QuaraNo.IO.Csv
         }
 
         /// <summary>
-        /// When the strict flag is set, the csvFile will only contain lines that have exactly the same fields as the header. 
+        /// When the strict flag is set, the file will only contain lines that have exactly the same fields as the header. 
         /// If there was no header, the first line read will be used, and reading a line with a different number of fields throws an exception.
         /// </summary>
         public virtual bool Strict
